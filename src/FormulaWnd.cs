@@ -223,7 +223,7 @@ namespace alvinor
 			// target can evaluate with the current values of the other inputs.
 			GraphWnd.InputSource source = new GraphWnd.InputSource(formula, input.Variable, inputSource);
 
-			DataObject dataObject = new DataObject("alvinor:InputSource", source);
+			DataObject dataObject = new DataObject(Utils.InputSourceDragFormat, source);
 			input.DoDragDrop(dataObject, DragDropEffects.Copy);
 		}
 

@@ -94,7 +94,7 @@ Formula grammar:
             List<Function> functions = null;
             // Leading symbols that name functions are taken as stacked prefix applications. The
             // first non-function symbol ends the list and is left for Subpart.
-            while (next.Type == TokenType.Symbol)
+            while (next.Type == TokenType.Identifier)
             {
                 Function func = Function.GetFunction(next.Ident);
                 if (func == null)
@@ -127,7 +127,7 @@ Formula grammar:
             Token next = tokens.Peek();
             // Juxtaposition means multiplication: another symbol, number or "(" right after a
             // thing continues the product. A minus does not, so x-y stays a subtraction.
-            while (next.Type == TokenType.Symbol || next.Type == TokenType.Number ||
+            while (next.Type == TokenType.Identifier || next.Type == TokenType.Number ||
                    (next.Type == TokenType.Grouping && next.Group == Token.Grouping.OpenParen))
             {
                 ParseNode right = Thing();
@@ -190,7 +190,7 @@ Formula grammar:
                 return result;
             }
 
-            if (token.Type == TokenType.Symbol)
+            if (token.Type == TokenType.Identifier)
             {
                 // Function names are reserved. A function name reaching Term means it had no
                 // argument, or was used as a variable.

@@ -4,6 +4,8 @@ using System.Text;
 
 namespace alvinor.Input
 {
+    enum TokenType { Identifier, Number, Operator, Grouping, EOL }
+
     /// <summary>
     /// Shows the readable form of the token, such as "Number: 3", in the debugger.
     /// </summary>
