@@ -349,11 +349,12 @@ namespace alvinor.Controls
             {
                 double x = dragRect.X, y = dragRect.Y;
                 // The drag rect is stored as top-left plus size in model units, with Bottom below
-                // Y. That is why the pixel height is y minus bottom after the Y flip.
+                // Y. After the Y flip the bottom has the larger pixel row, so the height is bottom
+                // minus y.
                 ModelToGdi(ref x, ref y);
                 double right = dragRect.Right, bottom = dragRect.Bottom;
                 ModelToGdi(ref right, ref bottom);
-                double w = right - x, h = y - bottom;
+                double w = right - x, h = bottom - y;
                 Pen pen = new Pen(dragColor);
                 try
                 {
