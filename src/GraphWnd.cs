@@ -131,7 +131,7 @@ namespace alvinor
         }
 
         #region view
-        void chart_MouseDown(object sender, MouseEventArgs e)
+        internal void chart_MouseDown(object sender, MouseEventArgs e)
         {
             chart.Focus();
             if (e.Button == MouseButtons.Left)
@@ -141,7 +141,7 @@ namespace alvinor
             }
         }
 
-        void chart_MouseMove(object sender, MouseEventArgs e)
+        internal void chart_MouseMove(object sender, MouseEventArgs e)
         {
             PointD pos = chart.ModelCoordsFromGdiPos(e.Location);
             if (dragging)
@@ -157,7 +157,7 @@ namespace alvinor
             chart.Invalidate();
         }
 
-        void chart_MouseUp(object sender, MouseEventArgs e)
+        internal void chart_MouseUp(object sender, MouseEventArgs e)
         {
             if (!dragging || e.Button != MouseButtons.Left)
                 return;
@@ -171,13 +171,13 @@ namespace alvinor
             SampleAll();
         }
 
-        void chart_MouseLeave(object sender, EventArgs e)
+        internal void chart_MouseLeave(object sender, EventArgs e)
         {
             chart.ShowCursorLines = false;
             chart.Invalidate();
         }
 
-        void chart_KeyDown(object sender, KeyEventArgs e)
+        internal void chart_KeyDown(object sender, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {

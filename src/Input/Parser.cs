@@ -78,10 +78,9 @@ Formula grammar:
                    (next.Op == Token.Operator.Multiply || next.Op == Token.Operator.Divide || next.Op == Token.Operator.Modulo))
             {
                 tokens.Get();
-                // The right side is parsed by calling Factor again, not Part, so a/b/c groups as
-                // a/(b/c), which is right-associative in the tree even though the grammar text
-                // says left.
-                ParseNode right = Factor();
+                // The right side is a Part, so the loop groups a/b/c as (a/b)/c, left to right as
+                // the grammar text says.
+                ParseNode right = Part();
                 left = new BinaryOpNode(next, left, right);
                 next = tokens.Peek();
             }
