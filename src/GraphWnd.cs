@@ -49,7 +49,6 @@ namespace alvinor
         static readonly Color[] LineColors = { Color.Blue, Color.Red, Color.Green, Color.DarkOrange, Color.Purple, Color.Brown };
 
         List<Line> lines = new List<Line>();
-        string xVar;
         bool dragging;
         PointD dragStart;
 
@@ -57,7 +56,6 @@ namespace alvinor
         {
             InitializeComponent();
             Icon = Properties.Resources.Formula;
-            xVar = variable;
             Text = "Graph of " + formula.NameOrDefault + " over " + variable;
             AddLine(new InputSource(formula, variable, inputSource));
         }
@@ -293,7 +291,8 @@ namespace alvinor
         void addLineItem_Click(object sender, EventArgs e)
         {
             FormulaWnd wnd = (FormulaWnd)((ToolStripItem)sender).Tag;
-            AddLine(new InputSource(wnd.Formula, xVar, wnd.Inputs));
+            // The graph's x variable is the first line's.
+            AddLine(new InputSource(wnd.Formula, lines[0].Source.Variable, wnd.Inputs));
         }
         #endregion
 
