@@ -117,6 +117,8 @@ namespace alvinor
 						existingInputs[input.Variable] = input;
 					}
 					// create new!
+					Control[] oldControls = new Control[panelInputs.Controls.Count];
+					panelInputs.Controls.CopyTo(oldControls, 0);
 					panelInputs.Controls.Clear();
 					// Unhooks every mapped input before the rebuild, so an input dropped from the
 					// formula no longer raises InputsChanged.
@@ -147,6 +149,13 @@ namespace alvinor
 						spacer.AutoSize = false;
 						spacer.Height = 2;
 						panelInputs.Controls.Add(spacer);
+					}
+
+					// The dropped inputs and the old spacer are no longer in the panel.
+					foreach (Control oldControl in oldControls)
+					{
+						if (oldControl.Parent == null)
+							oldControl.Dispose();
 					}
 
 					// The evaluator reads values through inputSource at call time, so it only

@@ -83,10 +83,10 @@ namespace alvinor
             for (var i = 0; i < xs.Length - 1; i++)
             {
                 var y = ys[i];
-                // Each clause lets one endpoint be exactly zero, so a sample lying on the axis
-                // still starts a search.
-                if (y >= minY && y <= rect.Top && (y <= 0 && ys[i + 1] > 0 || y < 0 && ys[i + 1] >= 0 ||       // Line switches sides of x-axis
-                    y >= 0 && ys[i + 1] < 0 || y > 0 && ys[i + 1] <= 0))
+                // A sample lying exactly on the axis starts one search, from the interval that
+                // begins at it; the last sample begins none, so the interval ending at it is taken.
+                if (y >= minY && y <= rect.Top && (y <= 0 && ys[i + 1] > 0 ||       // Line switches sides of x-axis
+                    y >= 0 && ys[i + 1] < 0 || y != 0 && ys[i + 1] == 0 && i == xs.Length - 2))
                 {
                     var xBot = xs[i];
                     var xTop = xs[i + 1];

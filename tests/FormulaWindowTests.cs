@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -81,6 +82,23 @@ namespace alvinor.Tests
             Ui.Set(wnd, "x", "1");
             Ui.Set(wnd, "y", "3");
             Assert.Equal("result = 10", Ui.Value(wnd));
+        }
+
+        [Fact]
+        public void APointIsTheDecimalMarkWhateverTheCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                FormulaWnd wnd = Ui.Model(Ui.OpenMain(), "x * 1.5");
+                Ui.Set(wnd, "x", "2.5");
+                Assert.Equal("result = 3,75", Ui.Value(wnd));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

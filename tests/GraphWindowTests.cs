@@ -133,6 +133,19 @@ namespace alvinor.Tests
         }
 
         [Fact]
+        public void ALineThatLeavesTheViewForOneSampleIsDrawnBackIntoIt()
+        {
+            ChartCtrl chart = new ChartCtrl();
+            chart.Size = new Size(200, 200);
+            chart.Series.Add(null).SetData(new double[] { -10, 0, 5, 10 }, new double[] { 0, -20, 0, 0 });
+            using (Bitmap picture = chart.CaptureBitmap())
+            {
+                // (4, -4) lies on the way back from (0, -20) to (5, 0).
+                Assert.True(picture.GetPixel(140, 140).GetBrightness() < 0.5);
+            }
+        }
+
+        [Fact]
         public void RootsOfXSquaredLessFour()
         {
             Graph("x^2 - 4");

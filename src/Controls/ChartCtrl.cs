@@ -433,6 +433,7 @@ namespace alvinor.Controls
                     e.Graphics.DrawString(Utils.FormatValue(x), Font, Brushes.Gray, ptf.X, ptf.Y + tickOffsetForLabels, labelFormat);
                 }
             }
+            labelFormat.Dispose();
 
             tickOffsetForLabels = 8;
             StringFormat labelFormat2 = new StringFormat();
@@ -469,6 +470,7 @@ namespace alvinor.Controls
                     e.Graphics.DrawString(Utils.FormatValue(y), Font, Brushes.Gray, ptf.X + tickOffsetForLabels, ptf.Y, labelFormat2);
                 }
             }
+            labelFormat2.Dispose();
         }
 
         private void DrawMarkers(PaintEventArgs e)
@@ -481,7 +483,8 @@ namespace alvinor.Controls
                 float x = (float)pt.X;
                 float y = (float)pt.Y;
                 e.Graphics.FillEllipse(Brushes.White, x - 2, y - 2, 4, 4);
-                e.Graphics.DrawEllipse(Pens.Blue, x - 2 - 1, y - 2 - 1, 6, 6);
+                using (Pen markerPen = new Pen(markerColor))
+                    e.Graphics.DrawEllipse(markerPen, x - 2 - 1, y - 2 - 1, 6, 6);
                 string lbl = marker.LabelText;
 
                 SizeF size = e.Graphics.MeasureString(lbl, Font);
@@ -499,6 +502,7 @@ namespace alvinor.Controls
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Far;
                 e.Graphics.DrawString(lbl, Font, SystemBrushes.WindowText, rect, format);
+                format.Dispose();
             }
         }
 
@@ -834,7 +838,9 @@ namespace alvinor.Controls
                         pointsf[i] = (PointF)tmppoints[i];
                     }
                     extents.Add(pointsf);
-                    iPoint = to;
+                    // The next search starts again at the run's last point, so a line that leaves
+                    // the band and comes straight back is drawn from that crossing point.
+                    iPoint = to - 1;
                 }
             }
         }

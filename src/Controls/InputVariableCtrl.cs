@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace alvinor.Controls
@@ -43,8 +44,9 @@ namespace alvinor.Controls
             {
                 double v;
                 // Text that does not parse, such as empty, "-" or "1e", yields NaN instead of
-                // throwing, so callers must check for it.
-                return double.TryParse(numValue.Text, out v) ? v : double.NaN;
+                // throwing, so callers must check for it. The point, the only mark that the key
+                // filter lets through, is the decimal mark whatever the culture.
+                return double.TryParse(numValue.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : double.NaN;
             }
         }
 
@@ -165,7 +167,7 @@ namespace alvinor.Controls
                     else v--;
                     // Setting Text raises TextChanged and so ValueChanged; e.g. 2.5 with Up
                     // becomes "3.5".
-                    numValue.Text = v.ToString("g16");
+                    numValue.Text = v.ToString("g16", CultureInfo.InvariantCulture);
                 }
                 // Marked handled even when the value is NaN, so the arrows never move the caret.
                 e.Handled = true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace alvinor.Input
 {
@@ -74,15 +75,14 @@ namespace alvinor.Input
                         while (i < input.Length && char.IsDigit(input[i]))
                             i++;
 
-                        if (i == expstart)
-                            i--;
+                        if (!char.IsDigit(input[i - 1]))
+                            i = expstart - 1;
                     }
 
                     string num = input.Substring(start, i-start);
                     double numval;
-                    // TryParse uses the current culture, so the decimal separator it accepts
-                    // depends on the machine's settings.
-                    if(!double.TryParse(num, out numval))
+                    // The point is the decimal mark on every machine, whatever its culture.
+                    if(!double.TryParse(num, NumberStyles.Float, CultureInfo.InvariantCulture, out numval))
                         throw new InvalidInputException(num+" is not a valid number.", start, num.Length);
 
                     // Steps back onto the last digit so the shared i++ at the bottom of the loop
