@@ -475,6 +475,7 @@ namespace alvinor.Controls
 
         private void DrawMarkers(PaintEventArgs e)
         {
+            Pen markerPen = new Pen(markerColor);
             for (int iMarker = 0; iMarker < markers.Count; iMarker++)
             {
                 Marker marker = markers[iMarker];
@@ -483,8 +484,7 @@ namespace alvinor.Controls
                 float x = (float)pt.X;
                 float y = (float)pt.Y;
                 e.Graphics.FillEllipse(Brushes.White, x - 2, y - 2, 4, 4);
-                using (Pen markerPen = new Pen(markerColor))
-                    e.Graphics.DrawEllipse(markerPen, x - 2 - 1, y - 2 - 1, 6, 6);
+                e.Graphics.DrawEllipse(markerPen, x - 2 - 1, y - 2 - 1, 6, 6);
                 string lbl = marker.LabelText;
 
                 SizeF size = e.Graphics.MeasureString(lbl, Font);
@@ -504,6 +504,7 @@ namespace alvinor.Controls
                 e.Graphics.DrawString(lbl, Font, SystemBrushes.WindowText, rect, format);
                 format.Dispose();
             }
+            markerPen.Dispose();
         }
 
         private void DrawCursorLines(PaintEventArgs e)
