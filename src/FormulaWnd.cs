@@ -325,7 +325,7 @@ namespace alvinor
 			{
 				get
 				{
-					return (double)inputs[variable].Value;
+					return inputs[variable].Value;
 				}
 			}
 

@@ -584,8 +584,8 @@ namespace alvinor.Controls
 
         private void ModelToGdi(ref PointF point)
         {
-            double x = (double)point.X;
-            double y = (double)point.Y;
+            double x = point.X;
+            double y = point.Y;
             ModelToGdi(ref x, ref y);
             point.X = (float)x;
             point.Y = (float)y;
