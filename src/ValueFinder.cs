@@ -121,7 +121,6 @@ namespace alvinor
             if(xs.Count < 2)
                 yield break;
             
-            var j = 0;
             var found = 0;  // Break out of loops after it's done finding 500 (arbitrary)
             // This assumes the samples are evenly spaced. Later midpoints and the window bounds
             // rely on it.
@@ -139,7 +138,6 @@ namespace alvinor
                 var xBot = xs[i];
                 var xTop = xs[i + 1];
 
-                j++;
                 // With even spacing this is the midpoint of the interval, so a value between both
                 // ends means a smooth steep rise rather than a jump.
                 var mid = eval(xBot + spaceBetweenWindows / 2);
