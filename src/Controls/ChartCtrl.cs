@@ -647,7 +647,7 @@ namespace alvinor.Controls
         /// </summary>
         private static double ComputeTickInterval(double size)
         {
-            double interval = NearestPowerOf10(size);
+            double interval = PowerOf10AtOrAbove(size);
             while ((size / interval) < 6)
                 interval /= 10;
             // Multiplying by 10 and halving turns, for example, 1 into 5, so a span of 20 gets 4
@@ -659,10 +659,10 @@ namespace alvinor.Controls
             return interval;
         }
 
-        private static double NearestPowerOf10(double size)
+        private static double PowerOf10AtOrAbove(double size)
         {
             double log = Math.Log10(size);
-            // Despite the name, this rounds the logarithm up: 20 gives 100 and 100 gives 100.
+            // Rounds the logarithm up: 20 gives 100 and 100 gives 100.
             return Math.Pow(10, Math.Ceiling(log));
         }
 
