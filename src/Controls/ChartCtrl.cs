@@ -781,7 +781,7 @@ namespace alvinor.Controls
                         return; // nothing visible
 
                     int to = -1;
-                    int just = -1;
+                    int lastInside = -1;
                     for (int index = iPoint + 1; index < points.Length; index++)
                     {
                         double y1 = points[index - 1].Y;
@@ -794,7 +794,7 @@ namespace alvinor.Controls
 
                         if(y2 >= bottom && y2 <= top)
                         {
-                            just = index;
+                            lastInside = index;
                         }
                         // Leaving the band ends the run but keeps the crossing point, so the line
                         // reaches the edge. to points one past it.
@@ -808,8 +808,8 @@ namespace alvinor.Controls
 
                     // If the run reached the end of the data without leaving the band, it ends
                     // after the last point that was inside.
-                    if (to == -1 && just != -1)
-                        to = just + 1;
+                    if (to == -1 && lastInside != -1)
+                        to = lastInside + 1;
 
                     if (to == -1)
                     {
